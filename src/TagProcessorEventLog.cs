@@ -308,8 +308,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
                                     heatAlarmLevelToPersist.Add(eventInfo.Register, eventInfo.LastLoggedHeatAlarmLevel);
                                     continue;
                                 }
-                                else if ((val == 0 && eventInfo.LastLoggedState == EventState.Active) ||
-                                         (eventInfo.LastLoggedState == EventState.Inactive && previousValue != val2))
+                                else if (val == 0 && eventInfo.LastLoggedState == EventState.Active)
                                 {
                                     if (previousValue == (int) HeatAlarmLevel.None)
                                     {

@@ -166,7 +166,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag.Tests
         }
 
         [Fact]
-        public void PollLog_OnALevelChangeWhileActive_ClosesTheOldLevelThenOpensTheNew()
+        public void PollLog_OnALevelChangeWhileActive_ClosesTheOldLevelThenOpensTheNew_AndWhileInactiveLogsNothing()
         {
             var unit = NewUnit();
             unit.Registers[3297] = unit.Registers[3299] = 256;
@@ -179,6 +179,11 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag.Tests
             unit.Registers[3322] = 3;
             Assert.Equal(new[] { "33000100 38 64 Inactive", "33000100 22 200 Active" }, Describe(Poll(unit)));
             Assert.Equal("High", unit.Storage["3300"]);
+
+            unit.Registers[3299] = 0;
+            Assert.Equal(new[] { "33000100 38 200 Inactive" }, Describe(Poll(unit)));
+            unit.Registers[3322] = 2;
+            Assert.Empty(Poll(unit));
         }
 
         [Theory]
