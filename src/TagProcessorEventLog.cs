@@ -78,15 +78,15 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
                 return;
             }
 
-            List<string> tags = new List<string>();
+            List<string> queries = new List<string>();
             foreach (var entry in statesToPersist)
             {
                 // The enum value is written by name, for example "PUT Storage.31146001=Active".
                 // RestorePersistedStates parses it back with Enum.TryParse.
-                tags.Add(string.Format("PUT Storage.{0}={1}", entry.Key, entry.Value));
+                queries.Add(string.Format("PUT Storage.{0}={1}", entry.Key, entry.Value));
             }
 
-            RequestFromPluginInfoQuery request = new RequestFromPluginInfoQuery(tags.ToArray());
+            RequestFromPluginInfoQuery request = new RequestFromPluginInfoQuery(queries.ToArray());
             device.Send(request);
         }
 
@@ -97,15 +97,15 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
                 return;
             }
 
-            List<string> tags = new List<string>();
+            List<string> queries = new List<string>();
             foreach (var entry in levelToPersist)
             {
                 // Written by name, for example "PUT Storage.3300=High", to match the parse in
                 // RestorePersistedStates.
-                tags.Add(string.Format("PUT Storage.{0}={1}", entry.Key, entry.Value));
+                queries.Add(string.Format("PUT Storage.{0}={1}", entry.Key, entry.Value));
             }
 
-            RequestFromPluginInfoQuery request = new RequestFromPluginInfoQuery(tags.ToArray());
+            RequestFromPluginInfoQuery request = new RequestFromPluginInfoQuery(queries.ToArray());
             device.Send(request);
         }
         #endregion restore stored cookie and compare with current event status methods
@@ -126,7 +126,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
             List<LogRecordEvent> eventRecords = new List<LogRecordEvent>();
 
             // Maintain State
-            // On first pole restore stored states. Then every pole compare current state with stored state
+            // On the first poll restore stored states. Then every poll compare current state with stored state
 
             if (!IsCookieRetrieved)
             {
@@ -224,7 +224,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
                                     return new ResultFromPluginJustStatus(resultHeatAlarmType.Status);
                                 }
 
-                                short val1 =
+                                short heatAlarmType =
                                     ((ResultToPluginRegisters) resultHeatAlarmType).Value[0];
 
                                 var requestHeatTypeLevel = new RequestFromPluginModbusRead(HeatLevelRegister,
@@ -235,12 +235,12 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
                                     return new ResultFromPluginJustStatus(resultHeatTypeLevel.Status);
                                 }
 
-                                short val2 = ((ResultToPluginRegisters) resultHeatTypeLevel).Value[0];
+                                short heatAlarmLevel = ((ResultToPluginRegisters) resultHeatTypeLevel).Value[0];
 
                                 // The previous level is captured before it is overwritten. It
                                 // decides whether a level change alone creates new records.
-                                var previousValue = (int)(eventInfo.LastLoggedHeatAlarmLevel);
-                                eventInfo.LastLoggedHeatAlarmLevel = (HeatAlarmLevel) val2;
+                                var previousLevel = (int)(eventInfo.LastLoggedHeatAlarmLevel);
+                                eventInfo.LastLoggedHeatAlarmLevel = (HeatAlarmLevel) heatAlarmLevel;
 
                                 byte priority = 0;
 
@@ -251,27 +251,27 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
                                      eventInfo.LastLoggedState == EventState.Inactive)
                                     ||
                                     (val == eventInfo.Mask && eventInfo.LastLoggedState == EventState.Active &&
-                                     previousValue != val2))
+                                     previousLevel != heatAlarmLevel))
                                 {
                                     // On a level change while active, the old level's event is
                                     // first closed as Inactive at the old level's priority, then
                                     // reopened below. For example, Low to High logs Inactive at
                                     // 64, then Active at 200.
-                                    if (eventInfo.LastLoggedState == EventState.Active && previousValue != val2)
+                                    if (eventInfo.LastLoggedState == EventState.Active && previousLevel != heatAlarmLevel)
                                     {
-                                        if (previousValue == (int) HeatAlarmLevel.None)
+                                        if (previousLevel == (int) HeatAlarmLevel.None)
                                         {
                                             priority = 0;
                                         }
-                                        else if (previousValue == (int) HeatAlarmLevel.Low)
+                                        else if (previousLevel == (int) HeatAlarmLevel.Low)
                                         {
                                             priority = 64;
                                         }
-                                        else if (previousValue == (int) HeatAlarmLevel.Medium)
+                                        else if (previousLevel == (int) HeatAlarmLevel.Medium)
                                         {
                                             priority = 128;
                                         }
-                                        else if (previousValue == (int) HeatAlarmLevel.High)
+                                        else if (previousLevel == (int) HeatAlarmLevel.High)
                                         {
                                             priority = 200;
                                         }
@@ -282,24 +282,24 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
 
                                     // Priority mapping: None=0, Low=64, Medium=128, High=200. Any
                                     // other level value stays at 0.
-                                    if (val2 == (int) HeatAlarmLevel.None)
+                                    if (heatAlarmLevel == (int) HeatAlarmLevel.None)
                                     {
                                         priority = 0;
                                     }
-                                    else if (val2 == (int) HeatAlarmLevel.Low)
+                                    else if (heatAlarmLevel == (int) HeatAlarmLevel.Low)
                                     {
                                         priority = 64;
                                     }
-                                    else if (val2 == (int) HeatAlarmLevel.Medium)
+                                    else if (heatAlarmLevel == (int) HeatAlarmLevel.Medium)
                                     {
                                         priority = 128;
                                     }
-                                    else if (val2 == (int) HeatAlarmLevel.High)
+                                    else if (heatAlarmLevel == (int) HeatAlarmLevel.High)
                                     {
                                         priority = 200;
                                     }
 
-                                    eventInfo.CauseValue = "Heat Alarm Type: " + val1;
+                                    eventInfo.CauseValue = "Heat Alarm Type: " + heatAlarmType;
                                     eventRecords.Add(GetActiveEventInfo(eventInfo, "Active", priority));
                                     eventInfo.LastLoggedState = EventState.Active;
                                     statesToPersist.Add(eventInfo.Id, eventInfo.LastLoggedState);
@@ -310,19 +310,19 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
                                 }
                                 else if (val == 0 && eventInfo.LastLoggedState == EventState.Active)
                                 {
-                                    if (previousValue == (int) HeatAlarmLevel.None)
+                                    if (previousLevel == (int) HeatAlarmLevel.None)
                                     {
                                         priority = 0;
                                     }
-                                    else if (previousValue == (int) HeatAlarmLevel.Low)
+                                    else if (previousLevel == (int) HeatAlarmLevel.Low)
                                     {
                                         priority = 64;
                                     }
-                                    else if (previousValue == (int) HeatAlarmLevel.Medium)
+                                    else if (previousLevel == (int) HeatAlarmLevel.Medium)
                                     {
                                         priority = 128;
                                     }
-                                    else if (previousValue == (int) HeatAlarmLevel.High)
+                                    else if (previousLevel == (int) HeatAlarmLevel.High)
                                     {
                                         priority = 200;
                                     }
@@ -364,13 +364,13 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
         {
             var timestamp = new Timestamp(device: new TimesyncInfo(), calendar: DateTime.UtcNow);
 
-            const uint hdmiEventCode = 22;
+            const uint eventCode = 22;
 
             var result = new LogRecordEvent(deviceTime: timestamp,
                 causeId: eventInfo.Id,
                 instigator: eventInfo.Id,
-                eventNumber: hdmiEventCode,
-                effect: hdmiEventCode,
+                eventNumber: eventCode,
+                effect: eventCode,
                 priority: priority,
                 reasonId: eventInfo.Id.ToString(),
                 causeH: eventInfo.CauseH,
@@ -386,13 +386,13 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
         {
             var timestamp = new Timestamp(device: new TimesyncInfo(), calendar: DateTime.UtcNow);
 
-            const uint hdmiEventCode = 38;
+            const uint eventCode = 38;
 
             var result = new LogRecordEvent(deviceTime: timestamp,
                 causeId: eventInfo.Id,
                 instigator: eventInfo.Id,
-                eventNumber: hdmiEventCode,
-                effect: hdmiEventCode,
+                eventNumber: eventCode,
+                effect: eventCode,
                 priority: priority,
                 reasonId: eventInfo.Id.ToString(),
                 causeH: eventInfo.CauseH,
@@ -432,13 +432,13 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
             var response = device.Send(request);
             if (response.IsOkay)
             {
-                var readOnlyCollection = ((ResultToPluginNativeValues)response).RawValue;
-                if (readOnlyCollection != null)
+                var rawValues = ((ResultToPluginNativeValues)response).RawValue;
+                if (rawValues != null)
                 {
-                    object valueIgnoreThis = readOnlyCollection[0];
-                    if (valueIgnoreThis != null && valueIgnoreThis.GetType() == typeof(Boolean))
+                    object value = rawValues[0];
+                    if (value != null && value.GetType() == typeof(Boolean))
                     {
-                        eventLoggingEnabled = (bool)valueIgnoreThis;
+                        eventLoggingEnabled = (bool)value;
                     }
                 }
             }
