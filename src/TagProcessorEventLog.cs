@@ -139,7 +139,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
             
             if (IsEventLoggingEnabled(device))
             {
-                var allEvents = (((DeviceHeatTag)device.Device).EventInfo);
+                var allEvents = ((DeviceHeatTag)device.Device).EventInfo;
                 Dictionary<int, EventState> statesToPersist = new Dictionary<int, EventState>();
                 Dictionary<int, HeatAlarmLevel> heatAlarmLevelToPersist = new Dictionary<int, HeatAlarmLevel>();
 
@@ -239,7 +239,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
 
                                 // The previous level is captured before it is overwritten. It
                                 // decides whether a level change alone creates new records.
-                                var previousLevel = (int)(eventInfo.LastLoggedHeatAlarmLevel);
+                                var previousLevel = (int)eventInfo.LastLoggedHeatAlarmLevel;
                                 eventInfo.LastLoggedHeatAlarmLevel = (HeatAlarmLevel) heatAlarmLevel;
 
                                 byte priority = 0;
@@ -352,9 +352,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
 
             // There is no backlog to report, and every record found in this poll is returned at
             // once.
-            int remaining = 0;
-            ResultFromPluginRecord[] results = eventRecords.ToArray();
-            return new ResultFromPluginLogPoll(null, remaining, results);
+            return new ResultFromPluginLogPoll(null, 0, eventRecords.ToArray());
         }
         #endregion private static methods
 
@@ -364,9 +362,9 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
         {
             var timestamp = new Timestamp(device: new TimesyncInfo(), calendar: DateTime.UtcNow);
 
-            const uint eventCode = 22;
+            const uint eventCode = (uint)EventState.Active;
 
-            var result = new LogRecordEvent(deviceTime: timestamp,
+            return new LogRecordEvent(deviceTime: timestamp,
                 causeId: eventInfo.Id,
                 instigator: eventInfo.Id,
                 eventNumber: eventCode,
@@ -377,8 +375,6 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
                 causeValue: eventInfo.CauseValue,
                 effectH: eventInfo.EffectH,
                 effectValue: effectValue);
-
-            return result;
         }
 
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "0")]
@@ -386,9 +382,9 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
         {
             var timestamp = new Timestamp(device: new TimesyncInfo(), calendar: DateTime.UtcNow);
 
-            const uint eventCode = 38;
+            const uint eventCode = (uint)EventState.Inactive;
 
-            var result = new LogRecordEvent(deviceTime: timestamp,
+            return new LogRecordEvent(deviceTime: timestamp,
                 causeId: eventInfo.Id,
                 instigator: eventInfo.Id,
                 eventNumber: eventCode,
@@ -399,8 +395,6 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
                 causeValue: eventInfo.CauseValue,
                 effectH: eventInfo.EffectH,
                 effectValue: effectValue);
-
-            return result;
         }
 
         /// <summary>

@@ -22,9 +22,8 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "0")]
         public override ResultFromPlugin ReadValue(IDevice device)
         {
-            ResultToPlugin result = null;
             RequestFromPluginModbusRead request = new RequestFromPluginModbusRead(HeatAlarmTypeRegister, 1);
-            result = device.Send(request);
+            ResultToPlugin result = device.Send(request);
             if (!result.IsOkay)
             {
                 return new ResultFromPluginJustStatus(result.Status);
@@ -44,7 +43,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.HeatTag
             {
                 // A tag name missing from the table, or a value outside every range, gives false.
                 // For example, a value of 99 matches only HeatAlarm_8.
-                if (Tag == heatTypeLevelInfo.Tag && heatAlarmValue >= (ulong)heatTypeLevelInfo.MinRange && heatAlarmValue <= (ulong)heatTypeLevelInfo.MaxRange)
+                if (Tag == heatTypeLevelInfo.Tag && heatAlarmValue >= heatTypeLevelInfo.MinRange && heatAlarmValue <= heatTypeLevelInfo.MaxRange)
                 {
                     retVal = true;
                     break;
